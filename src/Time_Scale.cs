@@ -1,5 +1,7 @@
 using Rage;
 
+[assembly: Rage.Attributes.Plugin("BelreMex", EntryPoint = "BelreMex.Time_Scale.Main", ExitPoint = "BelreMex.Time_Scale.Stop")]
+
 namespace BelreMex
 {
     /// <summary>
