@@ -21,12 +21,16 @@ namespace BelreMex.Tests
 
         /// <summary>
         /// Plays frames of 1/60 s, calling game with each frame's number, and stops the plugin
-        /// at the given second; returns what the plugin printed.
+        /// at the given second; returns what the plugin printed. Null settings: no settings file.
         /// </summary>
         private static string Play(string settings, double seconds, Action<int> game)
         {
             Directory.CreateDirectory("C#Plugins");
-            File.WriteAllText(SettingsPath, settings);
+            File.Delete(SettingsPath);
+            if (settings != null)
+            {
+                File.WriteAllText(SettingsPath, settings);
+            }
             Game.Start();
             int frame = 0;
             GameFiber.FrameStarting = () =>
@@ -72,7 +76,6 @@ namespace BelreMex.Tests
         [Fact]
         public void LoadCreatesMissingSettingsAndShowsLoaded()
         {
-            File.Delete(SettingsPath);
             string output = Play(null, 1, frame => Assert.True(File.Exists(SettingsPath)));
             Assert.StartsWith("[DisplayHelp] BelreMex v0.4 Loaded.", output);
         }
