@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BelreMex;
 using Rage;
@@ -110,7 +111,7 @@ namespace BelreMex.Tests
             // 1 s slowed, 4 s at the game's own rate, adopted when on; the held copy then ignores
             // the game's run during the 0.5 s debounce and moves on slowed for 1.5 s.
             AssertClock(Start.AddSeconds(15 + 120 + 22.5));
-            Assert.True(output.IndexOf("Time Scale is off") < output.IndexOf("Time Scale is on"));
+            Assert.Matches(new Regex("Time Scale is off.*Time Scale is on", RegexOptions.Singleline), output);
         }
 
         [Fact]
