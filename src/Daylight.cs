@@ -46,8 +46,8 @@ namespace BelreMex
             year = World.DateTime.Year;
             month = World.DateTime.Month;
             day = World.DateTime.Day;
-            // The date parts are captured once here; every later rebuild reuses them, so the held
-            // clock never advances past this day.
+            // Later rebuilds take the date from the time they are built from, so the held clock
+            // moves on past midnight.
             _date = new DateTime(year, month, day, World.DateTime.Hour, World.DateTime.Minute, World.DateTime.Second, World.DateTime.Millisecond);
 
             if (debug)
@@ -73,7 +73,12 @@ namespace BelreMex
 
             if (_isToggled)
             {
-                weatherManager.Update();
+                // The game's clock ran on at its own rate while the weather transitioned, so its
+                // time is adopted rather than the stale held copy written back.
+                if (weatherManager.Update())
+                {
+                    CheckCurrentTimeWithMinutes();
+                }
             }
 
             // The clock is only pushed while the player is in free play; during loads, fades and
@@ -95,7 +100,7 @@ namespace BelreMex
             // result of slowing and must not be undone.
             if (World.DateTime.Hour != _date.Hour)
             {
-                _date = new DateTime(year, month, day, World.DateTime.Hour, World.DateTime.Minute, World.DateTime.Second, World.DateTime.Millisecond);
+                _date = new DateTime(World.DateTime.Year, World.DateTime.Month, World.DateTime.Day, World.DateTime.Hour, World.DateTime.Minute, World.DateTime.Second, World.DateTime.Millisecond);
             }
         }
 
@@ -103,7 +108,7 @@ namespace BelreMex
         {
             if (World.DateTime.Hour != _date.Hour || World.DateTime.Minute != _date.Minute)
             {
-                _date = new DateTime(year, month, day, World.DateTime.Hour, World.DateTime.Minute, World.DateTime.Second, World.DateTime.Millisecond);
+                _date = new DateTime(World.DateTime.Year, World.DateTime.Month, World.DateTime.Day, World.DateTime.Hour, World.DateTime.Minute, World.DateTime.Second, World.DateTime.Millisecond);
             }
         }
 
@@ -133,9 +138,8 @@ namespace BelreMex
 
         private void UpdateTime(DateTime date)
         {
-            // Rebuilding with the fixed year, month and day means a rollover past midnight from
-            // AddMilliseconds is dropped and the clock wraps within the same day.
-            _date = new DateTime(year, month, day, date.Hour, date.Minute, date.Second, date.Millisecond);
+            // A rollover past midnight from AddMilliseconds moves the date on to the next day.
+            _date = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.Millisecond);
             World.DateTime = _date;
         }
 

@@ -48,8 +48,12 @@ namespace BelreMex
             this.debug = debug;
         }
 
-        public void Update()
+        /// <summary>
+        /// Returns true when it slept through a weather transition.
+        /// </summary>
+        public bool Update()
         {
+            bool transitioned = false;
             locationTracker.Update();
             UpdateCurrentWeatherTypes();
             
@@ -108,8 +112,8 @@ namespace BelreMex
                     // Time we're waiting to transition the weather
                     if (weatherTimer >= weatherDelay)
                     {
-                        // Sleep blocks the whole plugin fiber, so the clock also stops advancing
-                        // for the transition time.
+                        // Sleep blocks the whole plugin fiber, so the held clock stops for the
+                        // transition time while the game's clock runs on.
                         Debug(Math.Round(weatherTimer) + "s");
                         Debug("Weather transitioning after delaying for " + Math.Round(weatherTimer) + "s");
                         // Transition to the next type over weatherTransitionTime seconds
@@ -117,6 +121,7 @@ namespace BelreMex
 
                         // Wait for the weather to transition
                         GameFiber.Sleep((int)weatherTransitionTime * 1000);
+                        transitioned = true;
 
                         // Set the _nextWeather back to the enum default value. So next weather check doesn't transition to queued weather again
                         queuedWeather = WeatherTypeIndex.Null;
@@ -167,7 +172,7 @@ namespace BelreMex
                     }
                 }
             }
-
+            return transitioned;
         }
 
         public void LogStuff()

@@ -86,6 +86,7 @@ namespace BelreMex.Tests
         [InlineData("[TimeSettings]\nSecondsPerMinute=2", null, "08:05:00")]
         [InlineData("", "15:00", "15:02:15")]
         [InlineData("", "08:30", "08:02:30")]
+        [InlineData("", "23:59", "1.00:01:16")]
         public void ClockRunsSlowedAdoptingHourJumpsButNotMinuteDrift(string settings, string setAtOneSecond, string expectedAtTen)
         {
             Play(settings, 10, frame =>
@@ -163,6 +164,10 @@ namespace BelreMex.Tests
             Play("", 240, frame =>
             {
                 ChangeWeatherTwice(frame);
+                if (frame == 150 * 60)
+                {
+                    World.DateTime = Start.Date.AddHours(10);
+                }
                 if (frame == 170 * 60)
                 {
                     Assert.Equal(WeatherTypeIndex.Clouds, World.Weather.ProminentType);
@@ -171,6 +176,8 @@ namespace BelreMex.Tests
             });
             Assert.Equal(WeatherTypeIndex.Rain, World.Weather.ProminentType);
             Assert.Equal(WeatherTypeIndex.Null, World.Weather.PersistentType);
+            // From 10:00, 75 s slowed and the 15 s transition at the game's own rate.
+            AssertClock(Start.Date + new TimeSpan(10, 26, 16));
         }
 
         [Theory]
