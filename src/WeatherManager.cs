@@ -16,7 +16,7 @@ namespace BelreMex
         /// Starts true so no change is intercepted until the game has completed one weather change
         /// on its own after start or an interruption.
         /// </summary>
-        private bool PlayerHasMovedLocation = true;
+        private bool waitingForNaturalChange = true;
         private bool debug = false;
         private float weatherDelayDefault = 40f;
         private float weatherDelayBase = 40f;
@@ -67,7 +67,7 @@ namespace BelreMex
             // change is seen again.
             if((locationTracker.HasLocationChanged() || Game.IsLoading || Game.IsScreenFadedOut || Game.IsMissionActive || Game.LocalPlayer.IsDead) || Game.LocalPlayer.Character.IsDead)
             {
-                PlayerHasMovedLocation = true;
+                waitingForNaturalChange = true;
                 if (weatherChangeInProgress)
                 {
                     // Something interrupted the delayed weather change,
@@ -79,7 +79,7 @@ namespace BelreMex
             else
             {
                 // Game wants to change the current weather.
-                if (prominentWeatherType != nextWeatherType && !weatherChangeInProgress && !PlayerHasMovedLocation)
+                if (prominentWeatherType != nextWeatherType && !weatherChangeInProgress && !waitingForNaturalChange)
                 {
                     Debug("Game has initiated a weather change!");
                     
@@ -149,10 +149,10 @@ namespace BelreMex
 
                 // Game decided on its own to change the weather.
                 // There's no checks to ensure this is caused by the game
-                if (previousWeatherType != prominentWeatherType && PlayerHasMovedLocation)
+                if (previousWeatherType != prominentWeatherType && waitingForNaturalChange)
                 {
                     Debug("Game naturally changed weather.");
-                    PlayerHasMovedLocation = false;
+                    waitingForNaturalChange = false;
                     LogStuff();
                 }
 
@@ -188,7 +188,7 @@ namespace BelreMex
             Debug("IsWeatherChanging: " + weatherChangeInProgress);
             Debug("Transition Progress: " + World.Weather.TransitionProgress);
             Debug("Location: " + locationTracker.CurrentLocation);
-            Debug("Location Changed: " + PlayerHasMovedLocation);
+            Debug("Location Changed: " + waitingForNaturalChange);
             Debug("IsMissionActive: " + Game.IsMissionActive);
             Debug("");
         }
