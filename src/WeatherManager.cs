@@ -60,7 +60,7 @@ namespace BelreMex
 
             if (Input.IsKeyDown(Keys.NumPad7))
             {
-                LogStuff();
+                LogWeatherDebugInfo();
                 GameFiber.Sleep(500);
             }
             // Any interruption drops a pending delay and blocks new interceptions until a natural
@@ -153,7 +153,7 @@ namespace BelreMex
                 {
                     Debug("Game naturally changed weather.");
                     waitingForNaturalChange = false;
-                    LogStuff();
+                    LogWeatherDebugInfo();
                 }
 
                 // Prints the remaining delay about every 10 s of game time, only if the timer
@@ -175,7 +175,7 @@ namespace BelreMex
             return transitioned;
         }
 
-        public void LogStuff()
+        public void LogWeatherDebugInfo()
         {
             Debug("");
             Debug("[Weather Debug Info]");
