@@ -29,7 +29,7 @@ namespace BelreMex
         private WeatherTypeIndex queuedWeather = WeatherTypeIndex.Null;
         private float weatherTimer = 0f;
         private float logTimer = 0f;
-        private float last = 0f;
+        private float lastLoggedWeatherTimer = 0f;
         public int SecondsPerMinute { get; private set; }
 
         /// <summary>
@@ -163,11 +163,11 @@ namespace BelreMex
                     logTimer += Game.DeltaTime * Game.TimeScale;
                     if (logTimer >= 10)
                     {
-                        if (last != weatherTimer)
+                        if (lastLoggedWeatherTimer != weatherTimer)
                         {
                             Debug(Math.Round(weatherDelay - weatherTimer) + "s");
                         }
-                        last = weatherTimer;
+                        lastLoggedWeatherTimer = weatherTimer;
                         logTimer = 0;
                     }
                 }
