@@ -123,7 +123,7 @@ namespace BelreMex
                         GameFiber.Sleep((int)weatherTransitionTime * 1000);
                         transitioned = true;
 
-                        // Set the _nextWeather back to the enum default value. So next weather check doesn't transition to queued weather again
+                        // Set queuedWeather back to the enum default value. So next weather check doesn't transition to queued weather again
                         queuedWeather = WeatherTypeIndex.Null;
 
                         // Set the world back to the default
@@ -207,7 +207,7 @@ namespace BelreMex
             // Set the world weather back
             World.Weather.PersistentType = WeatherTypeIndex.Null;
 
-            // Reset _nextWeather to the default enum value.
+            // Reset queuedWeather to the default enum value.
             queuedWeather = WeatherTypeIndex.Null;
 
             // Reset timers
